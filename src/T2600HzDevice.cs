@@ -480,7 +480,7 @@ public class T2600HzDevice : DeviceBase
 			{
 				switch (e)
 				{
-					case ReplyDto: break;
+					case WsResponse: break;
 					case EventDto evt:
 						_telephonyFeature.ProcessCallEvent(evt.CallEvent, user);
 						break;

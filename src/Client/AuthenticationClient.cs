@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UC.Common.Core;
-using UC.Common.Core.Utils;
 
 namespace Device.T2600Hz.Client {
     /// <summary>

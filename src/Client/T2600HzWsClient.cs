@@ -55,7 +55,7 @@ namespace Device.T2600Hz.Client
                         messageObj = message.ToObject<EventDto>();
                         break;
                     case StaticStrings.Websocket.Subscribe:
-                        messageObj = message.ToObject<SubscribeResponseDto>();
+                        messageObj = message.ToObject<WsResponse>();
                         break;
                 }
                 
