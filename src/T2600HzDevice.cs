@@ -242,7 +242,9 @@ public class T2600HzDevice : DeviceBase
 
 			async Task TransferBlind(ContextInfo context)
 			{
-				await context.Client.TransferBlind(call.HostId, destination.DialString);
+				// The channel endpoint takes a leg's call id, the first stored one as in Hangup, not the
+				// interaction id that HostId holds.
+				await context.Client.TransferBlind(((T2600HzCall)call).ConnectionIds.FirstOrDefault().Value, destination.DialString);
 			}
 		}
 

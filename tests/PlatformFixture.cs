@@ -65,7 +65,10 @@ public sealed class PlatformFixture : IAsyncLifetime
             OwnerName = profile.Name,
             CustomData = { [Dict.TelephonyRef] = Convert.ToBase64String(Encoding.UTF8.GetBytes(registrar.Id)) }
         });
+        var subscribers = Platform.Subscribers("acc-t", Dict.Channel_bridged);
         await device.KeepAlive();
+        // Subscribing only queues the request: wait until the platform has taken it.
+        if (device.IsReady) await Eventually(() => Platform.Subscribers("acc-t", Dict.Channel_bridged) > subscribers);
         return device;
     }
 

@@ -59,13 +59,19 @@ public class StartTests(PlatformFixture fixture)
     [Fact]
     public async Task DeviceStartsReadyAndStopsDeleted()
     {
+        string[] bindings = [Dict.Call_event, Dict.Channel_edr, Dict.Route, Dict.Channel_update, Dict.Channel_created,
+            Dict.Channel_connected, Dict.Channel_disconnected, Dict.Channel_destroyed, Dict.Channel_bridged];
+        var before = fixture.Platform.Subscribers("acc-t", Dict.Call_event);
+
         var device = await fixture.StartDevice("ann");
         Assert.True(device.IsReady);
         Assert.Equal(HookState.Ready, device.HookState);
+        Assert.All(bindings, b => Assert.Equal(before + 1, fixture.Platform.Subscribers("acc-t", b)));
 
         await device.Unload();
         Assert.False(device.IsReady);
         Assert.Equal(HookState.Deleted, device.HookState);
+        await PlatformFixture.Eventually(() => fixture.Platform.Subscribers("acc-t", Dict.Call_event) == before);
     }
 
     [Fact]

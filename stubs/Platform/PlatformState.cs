@@ -173,6 +173,14 @@ public class PlatformState
     };
 
     /// <summary>
+    /// How many sockets subscribed the binding for the account.
+    /// </summary>
+    public int Subscribers(string account, string binding)
+    {
+        lock (_sockets) return _sockets.Count(s => s.Bindings.Contains((account, binding)));
+    }
+
+    /// <summary>
     /// Sends a call event to every socket that subscribed call_event for the account.
     /// </summary>
     public async Task PublishCallEvent(string account, JsonObject data)
