@@ -34,7 +34,7 @@ try
 }
 catch (HttpRequestException ex)
 {
-    Console.WriteLine($"sign-in refused: {ex.Message}");
+    Console.WriteLine($"sign-in failed: {ex.Message}");
     return 1;
 }
 

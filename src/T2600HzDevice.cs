@@ -118,10 +118,14 @@ public class T2600HzDevice : DeviceBase
 
 		private async Task<PeerProfile> FetchPeerProfile(string id)
 		{
-			string userId = id;
+			// A peer id is the user's presence id, '@' and the telephony reference: the photo is the
+			// one of the user with that presence id.
+			var presenceId = id?.Substring(0, id.LastIndexOf(Dict.At));
 
 			// A null id means the signed-in user's own photo.
-			var result = await Device.Context.ReaderLockForResult(async (context) => await context.Client.GetPhoto(userId ?? context.User.Id));
+			var result = await Device.Context.ReaderLockForResult(async (context) => await context.Client.GetPhoto(presenceId == null
+				? context.User.Id
+				: (await context.Client.GetUsers()).Users.First(u => u.PresenceId == presenceId).Id));
 			// No photo gives no profile rather than an empty one.
 			if (result == null) return null;
 
