@@ -60,8 +60,8 @@ public static class PlatformServer
         var accounts = app.MapGroup("/v2/accounts/{a}").AddEndpointFilter(async (context, next) =>
         {
             var session = platform.Session(context.HttpContext.Request.Headers[TokenHeader]);
-            if (session == null || session.AccountId != (string)context.HttpContext.GetRouteValue("a"))
-                return Error(401, "invalid auth token");
+            if (session == null) return Error(401, "invalid auth token");
+            if (session.AccountId != (string)context.HttpContext.GetRouteValue("a")) return Error(404, "account not found");
             return await next(context);
         });
 
