@@ -131,7 +131,7 @@ while (Console.ReadLine() is { } line)
                 break;
         }
     }
-    catch (Exception ex) when (ex is HttpRequestException or FormatException or IndexOutOfRangeException)
+    catch (Exception ex)
     {
         Console.WriteLine($"failed: {ex.Message}");
     }
