@@ -165,7 +165,7 @@ public class T2600HzDevice : DeviceBase
 			var callerIdName = e.CallerIdName;
 			// Same blanking rule as live events: an "unknown" name or one the number ends with is
 			// cleared.
-			if (e.CallerIdName == Dict.Unknown || e.CallerIdNumber.EndsWith(callerIdName)) callerIdName = Dict.Empty;
+			if (e.CallerIdName == Dict.Unknown || e.CallerIdNumber.EndsWith(callerIdName ?? Dict.Empty)) callerIdName = Dict.Empty;
 
 			
 			return new CallHistoryItem(e.Id)
@@ -286,6 +286,8 @@ public class T2600HzDevice : DeviceBase
 				// address; the call is dropped from the hub only once no addresses remain, so one
 				// leg hanging up does not end a call other legs still hold.
 				var call = (T2600HzCall)CallHub.GetCallById(callEventCallId);
+				// A later end event (destroy after hangup) finds the call already removed.
+				if (call == null) return;
 
 				call.ConnectionIds.Remove(aor);
 				CallHub.UpdateCall(new CallUpdateInfo(call.HostId, call.CallState) { EndpointRemove = aor });
@@ -319,7 +321,7 @@ public class T2600HzDevice : DeviceBase
 			if (calledIdNumber == Dict.Undefined) calledIdNumber = Dict.Empty;
 			// A name that is "unknown" or that the number already ends with is blanked, so a
 			// number is not shown twice as both number and name.
-			if (callerIdName == Dict.Unknown || callerIdNumber.EndsWith(callerIdName)) callerIdName = Dict.Empty;
+			if (callerIdName == Dict.Unknown || callerIdNumber.EndsWith(callerIdName ?? Dict.Empty)) callerIdName = Dict.Empty;
 			if (calledIdName == Dict.Unknown || calledIdNumber.EndsWith(calledIdName)) calledIdName = Dict.Empty;
 
 			var callerContact = Device.CreateContact(new(callerIdNumber, callerIdName));

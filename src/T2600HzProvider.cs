@@ -88,9 +88,8 @@ namespace Device.T2600Hz
                     if (splittedHost.Length == 2)
                     {
                         asteriskHost = splittedHost[0];
-                        // If the port text does not parse, TryParse sets asteriskPort to 0 rather
-                        // than keeping 5060.
-                        Int32.TryParse(splittedHost[1], out asteriskPort);
+                        // If the port text does not parse, the port stays at 5060.
+                        if (!Int32.TryParse(splittedHost[1], out asteriskPort)) asteriskPort = 5060;
                     }
                 }
                 else

@@ -60,8 +60,10 @@ public class CallEventTests(PlatformFixture fixture)
         unknown["caller_id_name"] = Dict.Unknown;
         var repeated = Event("connected", "repeated", "leg-4");
         repeated["caller_id_name"] = "01";
+        var nameless = Event("connected", "nameless", "leg-5");
+        nameless.Remove("caller_id_name");
 
-        var hub = await Push(swapped, blanked, unknown, repeated);
+        var hub = await Push(swapped, blanked, unknown, repeated, nameless);
 
         var call = hub.GetCallById("swapped");
         Assert.Equal((CallDirection.Incoming, CallState.Alerting), (call.Direction, call.CallState));
@@ -69,6 +71,7 @@ public class CallEventTests(PlatformFixture fixture)
         Assert.Equal(("", ""), (hub.GetCallById("blanked").Caller.Info.Tel, hub.GetCallById("blanked").Called.Info.Tel));
         Assert.Equal("", hub.GetCallById("unknown").Caller.Info.DisplayName);
         Assert.Equal("", hub.GetCallById("repeated").Caller.Info.DisplayName);
+        Assert.Equal("", hub.GetCallById("nameless").Caller.Info.DisplayName);
     }
 
     [Fact]

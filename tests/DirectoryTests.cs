@@ -59,6 +59,7 @@ public class DirectoryTests(PlatformFixture fixture)
         var outbound = history.Single(h => h.Id == "h2");
         Assert.Equal((CallDirection.Outgoing, "", "Cy Cedar", true),
             (outbound.Direction, outbound.CallerContact.Info.DisplayName, outbound.CalledContact.Info.DisplayName, outbound.IsAnswered));
+        Assert.Equal("", history.Single(h => h.Id == "h3").CallerContact.Info.DisplayName);
         Assert.Contains(history, h => h.CalledContact.Info.Tel == "5550188" && h.CallerContact.Info.DisplayName == "Ann Ash");
     }
 

@@ -158,13 +158,12 @@ namespace Device.T2600Hz.Client
         }
 
         /// <summary>
-        /// Places a call with a GET request whose destination is appended unescaped to the URL, so
-        /// characters with meaning in a URL change the request path.
+        /// Places a call with a GET request whose destination is escaped into the URL's last segment.
         /// </summary>
         public Task<QuickCallResponseDto> MakeCall(string deviceId, string destination)
         {
             return HttpClient.GetForResultAs<QuickCallResponseDto>(
-                BaseUrl + StaticStrings.Auth.AccountsEndpoint + AccountId + StaticStrings.Auth.DevicesEndpoint + deviceId + StaticStrings.Auth.QuickCall + destination,
+                BaseUrl + StaticStrings.Auth.AccountsEndpoint + AccountId + StaticStrings.Auth.DevicesEndpoint + deviceId + StaticStrings.Auth.QuickCall + Uri.EscapeDataString(destination),
                 _headers);
         }
 

@@ -164,11 +164,7 @@ namespace Device.T2600Hz.Client.WsDTO
         public string OwnerId { get; set; }
         [JsonProperty("realm")]
         public string Realm { get; set; }
-        /// <summary>
-        /// The key string is matched as written, including its letter case. An incoming key spelled
-        /// differently binds only if the serializer falls back to a case-insensitive match.
-        /// </summary>
-        [JsonProperty("register_overwrite_Nntify")]
+        [JsonProperty("register_overwrite_notify")]
         public bool RegisterOverwriteNotify { get; set; }
         [JsonProperty("suppress_unregister_notifications")]
         public bool SuppressUnregisterNotifications { get; set; }
