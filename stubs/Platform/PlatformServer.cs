@@ -77,7 +77,7 @@ public static class PlatformServer
         accounts.MapGet("/devices/{d}", (string a, string d) => Found(platform.Device(a, d), device => Data(device.DeepClone())));
         accounts.MapGet("/contacts", (string a) => Data(new JsonArray(platform.Users(a).Select(user => new JsonObject
         {
-            ["name"] = $"{user["first_name"]} {user["last_name"]}",
+            ["name"] = PlatformState.Name(user),
             ["internal_number"] = (string)user["caller_id"]?["internal"]?["number"]
         }).ToArray())));
 

@@ -41,7 +41,7 @@ public class PlatformState
     public JsonNode Device(string account, string id) => Devices(account).FirstOrDefault(d => (string)d["id"] == id);
 
     private static string Number(JsonNode user) => (string)user["caller_id"]["internal"]["number"];
-    private static string Name(JsonNode user) => $"{user["first_name"]} {user["last_name"]}";
+    public static string Name(JsonNode user) => $"{user["first_name"]} {user["last_name"]}";
 
     /// <summary>
     /// The credentials are the md5 of "username:password" in lower-case hex.
