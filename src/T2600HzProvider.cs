@@ -35,10 +35,10 @@ namespace Device.T2600Hz
         {
             // The token and account id come from ProvideCredentials; a missing account id key
             // throws before any request is made.
-            using (var r2600 = new T2600HzClient(credentials.AccessToken.Value, credentials.CustomData[Const.PrefIdAccountId], UcEnvironment.Server))
+            using (var client = new T2600HzClient(credentials.AccessToken.Value, credentials.CustomData[Const.PrefIdAccountId], UcEnvironment.Server))
             {
                 var userId = credentials.CustomData[Const.PrefUserId];
-                var user = await r2600.GetUser(userId);
+                var user = await client.GetUser(userId);
                 // The internal caller-id number is used as the user's extension; a user without
                 // one makes this line throw.
                 var ext = user.User.CallerId.Internal.Number;
@@ -61,17 +61,17 @@ namespace Device.T2600Hz
         /// </summary>
         public async Task<DeviceProfile[]> GetDeviceProfiles(LoginCredentials credentials)
         {
-            using (var r2600 = new T2600HzClient(credentials.AccessToken.Value, credentials.CustomData[Const.PrefIdAccountId], UcEnvironment.Server))
+            using (var client = new T2600HzClient(credentials.AccessToken.Value, credentials.CustomData[Const.PrefIdAccountId], UcEnvironment.Server))
             {
                 // get account info
                 bool hasSoftphone = false;
                 var domain = credentials.CustomData[Const.PrefIdAccountId];
                 var username = credentials.CustomData[Const.PrefUserId];
-                var auRes = (await r2600.GetUserDevices(username)).UserDevices;
+                var userDevices = (await client.GetUserDevices(username)).UserDevices;
 
                 // collect dialing endpoints
                 int internalExtensionOrdinal = 0;
-                Dictionary<string, DialingEndpointInfo> addressBookUsers = null;
+                Dictionary<string, DialingEndpointInfo> dialingEndpoints = null;
 
                 var myUri = new Uri(credentials.Server);
                 // The branding value may be "host" or "host:port"; with no value, the host of the
@@ -102,14 +102,10 @@ namespace Device.T2600Hz
                 var deviceProfiles = new List<DeviceProfile>();
 
                 // prepare endpoint info
-
-                internalExtensionOrdinal = 0;
-                addressBookUsers = null;
-
                 // Every device starts in the dialing directory; duplicate device ids make
                 // ToDictionary throw. Ordinals count up from 0 in list order and are not
                 // renumbered after removals.
-                addressBookUsers = auRes.ToDictionary(dev => dev.Id, dev =>
+                dialingEndpoints = userDevices.ToDictionary(dev => dev.Id, dev =>
                 {
                     var deviceClass = DeviceClass.Registrar;
                     if (dev.DeviceType == Const.DeviceTypeDeskPhone)
@@ -126,13 +122,13 @@ namespace Device.T2600Hz
 
                 // Select is lazy, so the removals and hasSoftphone are only applied while AddRange
                 // enumerates; the checks below must come after it.
-                deviceProfiles.AddRange(auRes.Select(dev =>
+                deviceProfiles.AddRange(userDevices.Select(dev =>
                 {
                     if (dev.DeviceType == Const.DeviceTypeCellphone)
                     {
                         // The user's own phones are removed from the directory so they are not
                         // listed as dialing targets.
-                        addressBookUsers.Remove(dev.Id);
+                        dialingEndpoints.Remove(dev.Id);
                         return new DeviceProfile(dev.Id)
                         {
                             DeviceClass = DeviceClass.Mobile,
@@ -144,10 +140,10 @@ namespace Device.T2600Hz
                     if (dev.DeviceType == Const.DeviceTypeSoftphone)
                     {
                         hasSoftphone = true;
-                        addressBookUsers.Remove(dev.Id);
+                        dialingEndpoints.Remove(dev.Id);
                         // This blocks on a request for each softphone, one at a time, to read its
                         // SIP password.
-                        var device = r2600.GetDevice(dev.Id).Result.Device;
+                        var device = client.GetDevice(dev.Id).Result.Device;
                         return new DeviceProfile(dev.Id)
                         {
                             Username = dev.Username,
@@ -179,7 +175,7 @@ namespace Device.T2600Hz
                     AccessToken = credentials.AccessToken,
                     DeviceClass = DeviceClass.Registrar,
                     DeviceType = DeviceType.Websocket,
-                    DialingEndpoints = addressBookUsers?.Values.ToArray(),
+                    DialingEndpoints = dialingEndpoints?.Values.ToArray(),
                     PlatformVersion = platformVersion
                 };
                 registrar.CustomData.Add(Const.AsteriskHost, asteriskHost);
