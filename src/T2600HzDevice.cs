@@ -79,28 +79,22 @@ public class T2600HzDevice : DeviceBase
 
 			async Task<Peer[]> FetchPeers(ContextInfo context)
 			{
-				var result = (await context.Client.GetUsers())
+				return (await context.Client.GetUsers())
 					.Users.ToEnumerableWithNullCheck()
 					.Select(u =>
 					{
-						var email = u.Email;
-						var callerId = u.PresenceId;
 						var tel = u.CallerId?.Internal.Number;
 
-						var peer = new Peer(
+						return new Peer(
 							this,
 							$"{u.PresenceId}{Dict.At}{context.TelephonyRefBytesB64}",
-							Device.CreateContact(new ContactInfo(callerId, $"{u.FirstName}{Dict.Space}{u.LastName}")),
+							Device.CreateContact(new ContactInfo(u.PresenceId, $"{u.FirstName}{Dict.Space}{u.LastName}")),
 							null,
-							email,
+							u.Email,
 							false,
 							null
 						);
-
-						return peer;
 					}).ToArray();
-
-				return result;
 			}
 		}
 
@@ -109,11 +103,9 @@ public class T2600HzDevice : DeviceBase
 			return FetchPeerProfile((string)null);
 		}
 
-		public override Task<PeerProfile> FetchPeerProfile(UC.Common.Device.Peer peer)
+		public override Task<PeerProfile> FetchPeerProfile(Peer peer)
 		{
-			var id = peer.Id;
-
-			return FetchPeerProfile(id);
+			return FetchPeerProfile(peer.Id);
 		}
 
 		private async Task<PeerProfile> FetchPeerProfile(string id)
@@ -129,12 +121,10 @@ public class T2600HzDevice : DeviceBase
 			// No photo gives no profile rather than an empty one.
 			if (result == null) return null;
 
-			var profile = new PeerProfile
+			return new PeerProfile
 			{
-				Photo = result,	
+				Photo = result,
 			};
-
-			return profile;
 		}
 	}
 
@@ -152,11 +142,8 @@ public class T2600HzDevice : DeviceBase
 
 			async Task<CallHistoryItem[]> FetchCallHistory(ContextInfo context)
 			{
-				var result = (await context.Client.GetCdrs(context.User.Id)).Cdrs
+				return (await context.Client.GetCdrs(context.User.Id)).Cdrs
 					.Select(ProcessCallHistoryEntry).ToArray();
-
-				return result;
-				
 			}
 		}
 
@@ -212,12 +199,12 @@ public class T2600HzDevice : DeviceBase
 			return new T2600HzCall(this, info);
 		}
 
-		protected override Task<UC.Common.Device.Call> InnerMakeCallAsync(PreparedNumber destination, DialingEndpoint dialingEndpoint,
+		protected override Task<Call> InnerMakeCallAsync(PreparedNumber destination, DialingEndpoint dialingEndpoint,
 			string origin = null)
 		{
 			return Device.Context.ReaderLockForResult(MakeCall);
 
-			async Task<UC.Common.Device.Call> MakeCall(ContextInfo context)
+			async Task<Call> MakeCall(ContextInfo context)
 			{
 				await context.Client.MakeCall(dialingEndpoint.Id, destination.DialString);
 
@@ -261,10 +248,6 @@ public class T2600HzDevice : DeviceBase
 			var callEventCallId = callEvent.CustomChannelVars.CallInteractionId.ToString();
 			var connectionId = callEvent.CallId.ToString();
 			var callState = CallStateMapping.GetValueOrDefault(callEvent.EventName, CallState.Idle);
-
-			// PresenceId is split on '@' and only the part before it kept; a null PresenceId
-			// leaves this null.
-			var contractLine = callEvent.PresenceId?.Split('@')[0];
 
 			// The address comes from the SIP header when present, otherwise from the last '/'
 			// segment of the channel name; it is then cut at '@' and an "agent:" prefix is
