@@ -107,7 +107,7 @@ namespace Device.T2600Hz.Client
                 }
             });
             // Send only queues the message, so the returned task completes before the server has
-            // confirmed anything; the confirmation arrives later as a SubscribeResponseDto.
+            // confirmed anything; the confirmation arrives later as a WsResponse.
             _webSocketClient.Send(request);
             return Task.CompletedTask;
         }

@@ -10,7 +10,7 @@ namespace Device.T2600Hz.Client.WsDTO
    public class CallEventDto
     {
         /// <summary>
-        /// The JSON carries two separate timestamps, event_timestamp here and timestamp at line 19.
+        /// The JSON carries two separate timestamps, event_timestamp here and timestamp below.
         /// Both are kept as raw numbers and neither is converted here.
         /// </summary>
         [JsonProperty("event_timestamp")]
@@ -150,12 +150,8 @@ namespace Device.T2600Hz.Client.WsDTO
         public bool CallerPrivacyNumber { get; set; }
         [JsonProperty("channel_authorized")]
         public bool ChannelAuthorized { get; set; }
-        /// <summary>
-        /// The JSON key is ecallmgr_code, but the property name says Node. Renaming the property is
-        /// safe because the attribute alone decides binding; changing the key string is not.
-        /// </summary>
         [JsonProperty("ecallmgr_code")]
-        public string EcallmgrNode { get; set; }
+        public string EcallmgrCode { get; set; }
         [JsonProperty("fetch_id")]
         public string FetchId { get; set; }
         [JsonProperty("global_resource")]
